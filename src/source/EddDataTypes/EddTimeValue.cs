@@ -97,7 +97,7 @@ namespace ZenbeFen.EddDataTypes
 		{
 			if (value is uint || value is int)
 			{	// integer values are stored as they are
-				_Value = value;
+				_Value = Convert.ToUInt32(value);
 				
                 _subType = TimeValueSubType.Formatted;
 			}
@@ -709,7 +709,7 @@ namespace ZenbeFen.EddDataTypes
 					
 					if (mInput.Groups["p"] != null && mInput.Groups["p"].Success
 						&& CultureInfo.CurrentCulture.DateTimeFormat.PMDesignator != string.Empty
-						&& CultureInfo.CurrentCulture.DateTimeFormat.PMDesignator == mInput.Groups["p"].Value)
+						&& string.Compare(CultureInfo.CurrentCulture.DateTimeFormat.PMDesignator, mInput.Groups["p"].Value, true, CultureInfo.InvariantCulture) == 0)
 					{	
 						valueH += 12;
 					}
