@@ -66,6 +66,19 @@ namespace ZenbeFen.EddDataTypes.Tests
 		}
 
 		[Fact]
+		public void Formatted_ParseReadsTheCultureTimeSeparator()
+		{
+			CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			culture.DateTimeFormat.TimeSeparator = ".";
+			CultureInfo.CurrentCulture = culture;
+			string text = new EddTimeValue(_Afternoon).ToString("%T", _Settings);
+			EddTimeValue parsed = EddTimeValue.Parse(text, EddTimeValue.TimeValueSubType.Formatted, "%T", _Settings);
+
+			Assert.Equal("13.45.30", text);
+			Assert.Equal(_Afternoon, parsed.Value);
+		}
+
+		[Fact]
 		public void Formatted_IntIsStoredAsUInt32()
 		{
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -120,6 +133,8 @@ namespace ZenbeFen.EddDataTypes.Tests
 		[InlineData(5UL, EddTimeValue.TimeValueSubType.WithDate, typeof(Int64))]
 		[InlineData(1.5, EddTimeValue.TimeValueSubType.Scaled, typeof(float))]
 		[InlineData("0.25", EddTimeValue.TimeValueSubType.Scaled, typeof(float))]
+		[InlineData("12345", EddTimeValue.TimeValueSubType.Formatted, typeof(UInt32))]
+		[InlineData("63000000000001", EddTimeValue.TimeValueSubType.WithDate, typeof(Int64))]
 		public void Constructor_PicksSubTypeFromValue(object value, EddTimeValue.TimeValueSubType subType, Type type)
 		{
 			EddTimeValue timeValue = new EddTimeValue(value);

@@ -25,6 +25,7 @@ namespace ZenbeFen.EddDataTypes.Tests
 		[InlineData(TimeHelper.VariableType.Duration, (3600500UL << 16) | 2)]
 		[InlineData(TimeHelper.VariableType.Time, (3600500UL << 16) | 2)]
 		[InlineData(TimeHelper.VariableType.TimeValue, 3600L * 32000 + 16000)]
+		[InlineData(TimeHelper.VariableType.TimeValue, -(3600L * 32000 + 16000))]
 		[InlineData(TimeHelper.VariableType.TimeValueIEC, _TimeValue1974)]
 		public void SetAndGet_RoundTripRawValue(TimeHelper.VariableType type, object raw)
 		{
@@ -71,6 +72,15 @@ namespace ZenbeFen.EddDataTypes.Tests
 
 			Assert.True(helper.Parse(type, text, "MM/dd/yyyy", timeFormat, ":", "AM", "PM"));
 			Assert.Equal(expected, helper.Get(type));
+		}
+
+		[Fact]
+		public void Parse_ReadsDateWithDashes()
+		{
+			TimeHelper helper = new TimeHelper();
+
+			Assert.True(helper.Parse(TimeHelper.VariableType.TimeValueIEC, "2026-12-10 13:45:30", "yyyy-MM-dd", "HH:mm:ss", ":", "AM", "PM"));
+			Assert.Equal(_TimeValue2026, helper.Get(TimeHelper.VariableType.TimeValueIEC));
 		}
 
 		[Theory]

@@ -126,23 +126,23 @@ namespace ZenbeFen.EddDataTypes
 					{
 						switch (i)
 						{
-							case 0:
+							default:
 								_Value = Convert.ToSingle(valueAsString, CultureInfo.InvariantCulture);
 								_subType = TimeValueSubType.Scaled;
 								break;
 
-							case 1:
+							case 0:
 								_Value = Convert.ToUInt32(valueAsString, CultureInfo.InvariantCulture);
 								_subType = TimeValueSubType.Formatted;
 								break;
 
-							default:
+							case 1:
 								_Value = Convert.ToInt64(valueAsString, CultureInfo.InvariantCulture);
 								_subType = TimeValueSubType.WithDate;
 								break;
 						}
 					}
-					catch (FormatException fe)
+					catch (Exception fe) when (fe is FormatException || fe is OverflowException)
 					{	// let it slide if types are not defined
 						_Value = null;
 						conversionException = fe;
@@ -687,7 +687,7 @@ namespace ZenbeFen.EddDataTypes
 			}
 
 			pattern = pattern.Replace("%p", designators);
-			pattern = pattern.Replace(CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator, ":");
+			pattern = pattern.Replace(":", Regex.Escape(CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator));
 			
 			// convert the input if obtained format
 			Match mInput = Regex.Match(input, pattern, RegexOptions.Singleline);

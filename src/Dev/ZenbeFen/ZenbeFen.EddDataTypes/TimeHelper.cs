@@ -572,13 +572,13 @@ namespace ZenbeFen.EddDataTypes
             long tempValue = Initialize( v );
             _haveDate = ((tempValue >> 32) != 0);
             bool negative = (tempValue < 0);
-            _frac = (int)(tempValue % _ciFractionSize);
+            _frac = (int)Math.Abs( tempValue % _ciFractionSize );
             tempValue /= _ciFractionSize;
-            _sec = (int)(tempValue % 60);
+            _sec = (int)Math.Abs( tempValue % 60 );
             tempValue /= 60;
-            _min = (int)(tempValue % 60);
+            _min = (int)Math.Abs( tempValue % 60 );
             tempValue /= 60;
-            _hour = (int)(tempValue % 24);
+            _hour = (int)Math.Abs( tempValue % 24 );
             tempValue /= 24;
 
             if (HasDate)
@@ -1085,7 +1085,7 @@ namespace ZenbeFen.EddDataTypes
             string part2 = string.Empty;
             string part3 = string.Empty;
 
-            int indexComma = datetime.IndexOf( '-' );
+            int indexComma = datetime.IndexOf( ',' );
             if (indexComma >= 0)
             {
                 success = false;
