@@ -515,10 +515,10 @@ namespace ZenbeFen.EddDataTypes
         {
             string retVal = string.Empty;
 
-            int hour = (int)((uint)this._Value / (3600UL * _ciFractionSize));
-            int minute = (int)((uint)this._Value / (60UL * _ciFractionSize));
-            int second = (int)(((uint)this._Value / _ciFractionSize) - (minute * 60));
-            minute -= hour * 60;
+            int hour = (int)((uint)this._Value / (_ciSecondsPerMinute * _ciMinutesPerHour * _ciFractionSize));
+            int minute = (int)((uint)this._Value / (_ciSecondsPerMinute * _ciFractionSize));
+            int second = (int)(((uint)this._Value / _ciFractionSize) - (minute * _ciSecondsPerMinute));
+            minute -= hour * _ciMinutesPerHour;
             if (ansicFormat != null && ansicFormat != string.Empty)
             {
                 ansicFormat = ansicFormat.Replace("%%", "%");

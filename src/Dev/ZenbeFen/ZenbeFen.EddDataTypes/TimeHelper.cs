@@ -344,7 +344,7 @@ namespace ZenbeFen.EddDataTypes
             {
                 _day = (int)((rawValue >> 16) & 0xff) - 1;
                 _month = (int)((rawValue >> 8) & 0xff) - 1;
-                _year = (int)((rawValue) & 0xff) + 1900;
+                _year = (int)(rawValue & 0xff) + _ciDateTypeYearBase;
                 AssertDate( );
             }
             _haveDate = true;
@@ -356,7 +356,7 @@ namespace ZenbeFen.EddDataTypes
             value <<= 8;
             value += (uint)(_month + 1);
             value <<= 8;
-            value += (uint)(_year - 1900);
+            value += (uint)(_year - _ciDateTypeYearBase);
             return value;
         }
 
@@ -368,7 +368,7 @@ namespace ZenbeFen.EddDataTypes
         private bool DateParse( string datetime, string shortDateFormat )
         {
             bool success = ParseDateString( datetime, shortDateFormat );
-            success = success && _year >= 1900 && !(_year > _ciDateTypeYearMax);
+            success = success && _year >= _ciDateTypeYearBase && !(_year > _ciDateTypeYearMax);
             _haveDate = true;
             return success;
         }
@@ -379,7 +379,7 @@ namespace ZenbeFen.EddDataTypes
             int tempYear = (int)(tempValue & 0xff);
             if (tempYear >= _ciDateTimeTypeCenturyHysteresis)
             {
-                _year = tempYear + 1900;
+                _year = tempYear + _ciDateTimeTypeCenturyLow;
             }
             else
             {
@@ -754,7 +754,7 @@ namespace ZenbeFen.EddDataTypes
 
         private long GetDayDate( )
         {
-            long tempDays = (long)_year * 365;
+            long tempDays = (long)_year * _ciDayPerYear;
             tempDays += (_year + 3) / 4; // julian leap years
             tempDays -= (_year - 1) / 100; // the 100's are not leap years
             tempDays += (_year - 1) / 400; // the 400's are leap years
@@ -1447,7 +1447,7 @@ namespace ZenbeFen.EddDataTypes
             long longnumber = 0;
             number = 0;
             bool success = ParseNumber( text, out longnumber );
-            if (success && longnumber <= 2147483647 && longnumber >= -2147483648)
+            if (success && longnumber <= int.MaxValue && longnumber >= int.MinValue)
             {
                 number = (int)longnumber;
             }
