@@ -51,9 +51,9 @@ namespace ZenbeFen.EddDataTypes
 		public EddDate(UInt32 date)
 		{
 			// convert to byte according to specs
-			byte year = Convert.ToByte(date & (UInt32)0xFF);
-			byte month = Convert.ToByte((date >> 8) & (UInt32)0xFF);
-			byte day = Convert.ToByte((date >> 16) & (UInt32)0xFF);
+			byte year = Convert.ToByte(date & 0xFF);
+			byte month = Convert.ToByte((date >> 8) & 0xFF);
+			byte day = Convert.ToByte((date >> 16) & 0xFF);
 
             this._Value = EddDate.CreateDate(year, month, day);
 		}

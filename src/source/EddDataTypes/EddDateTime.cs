@@ -84,12 +84,12 @@ namespace ZenbeFen.EddDataTypes
             Initialize(formatSettings);
 
             // convert to byte according to specs
-            byte year = Convert.ToByte(date & (UInt64)0xFF);
-            byte month = Convert.ToByte((date >> 8) & (UInt64)0xFF);
-            byte day = Convert.ToByte((date >> 16) & (UInt64)0x1F);
-            byte hour = Convert.ToByte((date >> 24) & (UInt64)0x1F);
-            byte minute = Convert.ToByte((date >> 32) & (UInt64)0x3F);
-            UInt16 miliseconds = Convert.ToUInt16((date >> 40) & (UInt64)0xFFFF);
+            byte year = Convert.ToByte(date & 0xFF);
+            byte month = Convert.ToByte((date >> 8) & 0xFF);
+            byte day = Convert.ToByte((date >> 16) & 0x1F);
+            byte hour = Convert.ToByte((date >> 24) & 0x1F);
+            byte minute = Convert.ToByte((date >> 32) & 0x3F);
+            UInt16 miliseconds = Convert.ToUInt16((date >> 40) & 0xFFFF);
             byte seconds = (byte)(miliseconds / 1000);
             int msecof = miliseconds % 1000;
 
@@ -149,7 +149,7 @@ namespace ZenbeFen.EddDataTypes
             month = month < 1 ? (byte)1 : (month > 12 ? (byte)12 : month);
 
             // ensure day is in a month range
-            int s = DateTime.DaysInMonth(_yearOffset + year, (int)month);
+            int s = DateTime.DaysInMonth(_yearOffset + year, month);
             day = day < 1 ? (byte)1 : day > s ? (byte)s : day;
 
             if (hour > 23) hour = 23;
@@ -157,8 +157,7 @@ namespace ZenbeFen.EddDataTypes
             if (second > 59) second = 59;
             if (millisecond > 999) millisecond = 999;
 
-            DateTime retval;
-            retval = new DateTime(_yearOffset + year, (int)month, (int)day, hour, minute, second, millisecond);
+            DateTime retval = new DateTime(_yearOffset + year, month, day, hour, minute, second, millisecond);
 
             if (_formatSettings.DateTimeKind == EddVariableValueFormatSettings.EddDateTimeKind.UTC)
                 retval = retval.ToLocalTime();

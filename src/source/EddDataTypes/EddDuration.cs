@@ -87,7 +87,7 @@ namespace ZenbeFen.EddDataTypes
 		private static TimeSpan CreateDuration(UInt16 days, UInt32 miliseconds)
 		{
 			// ensure values are in range
-			days = days > UInt16.MaxValue ? (UInt16)UInt16.MaxValue : days;
+			days = days > UInt16.MaxValue ? UInt16.MaxValue : days;
 			miliseconds = miliseconds > uint.MaxValue / 16 ? uint.MaxValue / 16 : miliseconds;
 			
 			return TimeSpan.FromDays(days).Add(TimeSpan.FromMilliseconds(miliseconds));

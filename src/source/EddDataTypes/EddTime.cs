@@ -58,7 +58,7 @@ namespace ZenbeFen.EddDataTypes
         {
             // convert to byte according to specs
             int days = (int)(time & 0xFFFF);
-            int miliseconds = (int)(((time >> 16) & 0xFFFFFFF));
+            int miliseconds = (int)((time >> 16) & 0xFFFFFFF);
 
             this._Value = EddTime.CreateTime(days, miliseconds);
         }
