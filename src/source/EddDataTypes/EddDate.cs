@@ -97,8 +97,8 @@ namespace ZenbeFen.EddDataTypes
 			month = month < 1 ? (byte)1 : month > 12 ? (byte)12 : month;
 
             // ensure day is in a month range
-            int s = DateTime.DaysInMonth(1900 + year, month);
-            day = day < 1 ? (byte)1 : day > s ? (byte)s : day;
+            int daysInMonth = DateTime.DaysInMonth(1900 + year, month);
+            day = day < 1 ? (byte)1 : day > daysInMonth ? (byte)daysInMonth : day;
 			
 			return new DateTime(1900 + year, month, day);
 		}

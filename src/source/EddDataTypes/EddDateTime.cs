@@ -91,9 +91,9 @@ namespace ZenbeFen.EddDataTypes
             byte minute = Convert.ToByte((date >> 32) & 0x3F);
             UInt16 miliseconds = Convert.ToUInt16((date >> 40) & 0xFFFF);
             byte seconds = (byte)(miliseconds / 1000);
-            int msecof = miliseconds % 1000;
+            int millisecond = miliseconds % 1000;
 
-            this._Value = this.CreateDateTime(year, month, day, hour, minute, seconds, msecof);
+            this._Value = this.CreateDateTime(year, month, day, hour, minute, seconds, millisecond);
         }
 
         #endregion
@@ -149,8 +149,8 @@ namespace ZenbeFen.EddDataTypes
             month = month < 1 ? (byte)1 : (month > 12 ? (byte)12 : month);
 
             // ensure day is in a month range
-            int s = DateTime.DaysInMonth(_yearOffset + year, month);
-            day = day < 1 ? (byte)1 : day > s ? (byte)s : day;
+            int daysInMonth = DateTime.DaysInMonth(_yearOffset + year, month);
+            day = day < 1 ? (byte)1 : day > daysInMonth ? (byte)daysInMonth : day;
 
             if (hour > 23) hour = 23;
             if (minute > 59) minute = 59;

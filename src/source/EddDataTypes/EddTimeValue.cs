@@ -404,12 +404,12 @@ namespace ZenbeFen.EddDataTypes
                 Match m = Regex.Match(ansicFormat, ptrnConv, RegexOptions.Singleline);
                 if (m.Success && m.Groups.Count == 6)
                 {
-                    string fls = m.Groups[1].Success ? m.Groups[1].Value : string.Empty;
-                    bool alignLeft = fls.IndexOf("-") != -1;
-                    bool showPlus = fls.IndexOf('+') != -1;
-                    bool showBlank = fls.IndexOf(' ') != -1;
-                    bool zeroPad = fls.IndexOf('0') != -1;
-                    bool altForm = fls.IndexOf('#') != -1;
+                    string flags = m.Groups[1].Success ? m.Groups[1].Value : string.Empty;
+                    bool alignLeft = flags.IndexOf("-") != -1;
+                    bool showPlus = flags.IndexOf('+') != -1;
+                    bool showBlank = flags.IndexOf(' ') != -1;
+                    bool zeroPad = flags.IndexOf('0') != -1;
+                    bool altForm = flags.IndexOf('#') != -1;
 
                     string widthAsString = m.Groups[2].Success ? m.Groups[2].Value : string.Empty;
                     int width = widthAsString.Length > 0 ? Int32.Parse(widthAsString) : 0;
@@ -467,21 +467,21 @@ namespace ZenbeFen.EddDataTypes
                                     string preFormat = string.Format("{{0:d{0}}}", width - resultPart.Length);
                                     resultPart = string.Format("{0}{1}", string.Format(preFormat, 0), resultPart);
 
-                                    int indFirstFormat = resultPart.IndexOf('-');
-                                    if (indFirstFormat > 0 && resultPart[indFirstFormat - 1] != 'E' && resultPart[indFirstFormat - 1] != 'e')
-                                        resultPart = resultPart.Remove(indFirstFormat, 1).Insert(0, "-");
+                                    int indSign = resultPart.IndexOf('-');
+                                    if (indSign > 0 && resultPart[indSign - 1] != 'E' && resultPart[indSign - 1] != 'e')
+                                        resultPart = resultPart.Remove(indSign, 1).Insert(0, "-");
                                     else
                                         if (showPlus)
                                     {
-                                        indFirstFormat = resultPart.IndexOf('+');
-                                        if (indFirstFormat > 0 && resultPart[indFirstFormat - 1] != 'E' && resultPart[indFirstFormat - 1] != 'e')
-                                            resultPart = resultPart.Remove(indFirstFormat, 1).Insert(0, "+");
+                                        indSign = resultPart.IndexOf('+');
+                                        if (indSign > 0 && resultPart[indSign - 1] != 'E' && resultPart[indSign - 1] != 'e')
+                                            resultPart = resultPart.Remove(indSign, 1).Insert(0, "+");
                                     }
                                     else if (showBlank)
                                     {
-                                        indFirstFormat = resultPart.IndexOf(' ');
-                                        if (indFirstFormat > 0)
-                                            resultPart = resultPart.Remove(indFirstFormat, 1).Insert(0, " ");
+                                        indSign = resultPart.IndexOf(' ');
+                                        if (indSign > 0)
+                                            resultPart = resultPart.Remove(indSign, 1).Insert(0, " ");
                                     }
                                 }
 

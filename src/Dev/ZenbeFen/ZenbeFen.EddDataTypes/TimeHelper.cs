@@ -915,14 +915,14 @@ namespace ZenbeFen.EddDataTypes
             return strResult;
         }
 
-        private string DatePartString( char e, int len )
+        private string DatePartString( char element, int len )
         {
             int value = _year;
-            if (e == _ccDateElementMonth)
+            if (element == _ccDateElementMonth)
             {
                 value = _month + 1;
             }
-            else if (e == _ccDateElementDay)
+            else if (element == _ccDateElementDay)
             {
                 value = _day + 1;
             }
@@ -931,11 +931,11 @@ namespace ZenbeFen.EddDataTypes
             return string.Format( format, value );
         }
 
-        private string TimePartString( char e, int len, bool hideMilliseconds,
+        private string TimePartString( char element, int len, bool hideMilliseconds,
             bool hide0Milliseconds, string amDesignator, string pmDesignator )
         {
             int value = 0;
-            char upperChar = e.ToString( ).ToUpper( CultureInfo.InvariantCulture )[ 0 ];
+            char upperChar = element.ToString( ).ToUpper( CultureInfo.InvariantCulture )[ 0 ];
             string valueString = null;
             bool isNumeric = true;
 
@@ -949,7 +949,7 @@ namespace ZenbeFen.EddDataTypes
                 break;
             case _ccTimeElementHour24:
                 value = _hour;
-                if (e == _ccTimeElementHour12)
+                if (element == _ccTimeElementHour12)
                 {
                     if (value == 0)
                     {
@@ -1206,7 +1206,7 @@ namespace ZenbeFen.EddDataTypes
                 if (success)
                 {
                     Match match = null;
-                    long daychars = 0;
+                    long days = 0;
                     bool haveFrac = false;
                     string fracString = string.Empty;
 
@@ -1219,11 +1219,11 @@ namespace ZenbeFen.EddDataTypes
                         // Date prefix
                         match = Regex.Match( timeString, "^(-?[0-9]+)\\." + useFractionMatch + "$",
                             RegexOptions.IgnoreCase );
-                        if (match.Success && ParseNumber( match.Groups[ 1 ].Value, out daychars ) &&
+                        if (match.Success && ParseNumber( match.Groups[ 1 ].Value, out days ) &&
                             MatchTime( match, 1, useFractionFormat, amDesignator, pmDesignator ))
                         {
-                            daychars += GetDayDate( );
-                            SetDayDate( daychars );
+                            days += GetDayDate( );
+                            SetDayDate( days );
                         }
                         else
                         {
@@ -1233,11 +1233,11 @@ namespace ZenbeFen.EddDataTypes
                                 // No fraction - try with date prefix first
                                 match = Regex.Match( timeString, "^(-?[0-9]+)\\." + hideFractionMatch + "$",
                                     RegexOptions.IgnoreCase );
-                                if (match.Success && ParseNumber( match.Groups[ 1 ].Value, out daychars ) &&
+                                if (match.Success && ParseNumber( match.Groups[ 1 ].Value, out days ) &&
                                     MatchTime( match, 1, hideFractionFormat, amDesignator, pmDesignator ))
                                 {
-                                    daychars += GetDayDate( );
-                                    SetDayDate( daychars );
+                                    days += GetDayDate( );
+                                    SetDayDate( days );
                                 }
                                 else
                                 {
@@ -1251,10 +1251,10 @@ namespace ZenbeFen.EddDataTypes
 
                         if (haveFrac)
                         {
-                            long jic = 0;
+                            long fraction = 0;
                             for (int i = 0; i < _ciFractionDigitNumber; i++)
                             {
-                                jic *= 10;
+                                fraction *= 10;
                                 if (i < fracString.Length)
                                 {
                                     if (fracString[ i ] < '0' || fracString[ i ] > '9')
@@ -1262,12 +1262,12 @@ namespace ZenbeFen.EddDataTypes
                                         success = false;
                                         break;
                                     }
-                                    jic += fracString[ i ] - '0';
+                                    fraction += fracString[ i ] - '0';
                                 }
                             }
-                            jic = jic * _ciFractionSize + _ciFractionSize - 1;
-                            jic /= _ciFractionDigitsFactor;
-                            _frac = (int)jic;
+                            fraction = fraction * _ciFractionSize + _ciFractionSize - 1;
+                            fraction /= _ciFractionDigitsFactor;
+                            _frac = (int)fraction;
                         }
                     }
                 }
@@ -1370,46 +1370,46 @@ namespace ZenbeFen.EddDataTypes
 
                 for (int loop = 0; isGood && loop < timeElements.Length; loop++)
                 {
-                    string areString = m.Groups[ matchOffset + loop + 1 ].Value;
+                    string partString = m.Groups[ matchOffset + loop + 1 ].Value;
                     char thisChar = timeElements[ loop ];
                     thisChar = thisChar.ToString( ).ToUpper( CultureInfo.InvariantCulture )[ 0 ];
 
                     switch (thisChar)
                     {
                     case _ccTimeElementHour24:
-                        isGood = ParseNumber( areString, out _hour ) && _hour < 24;
+                        isGood = ParseNumber( partString, out _hour ) && _hour < 24;
                         break;
                     case _ccTimeElementMinute:
-                        isGood = ParseNumber( areString, out _min ) && _min < 60;
+                        isGood = ParseNumber( partString, out _min ) && _min < 60;
                         break;
                     case _ccTimeElementSecond:
-                        isGood = ParseNumber( areString, out _sec ) && _sec < 60;
+                        isGood = ParseNumber( partString, out _sec ) && _sec < 60;
                         break;
                     case 'F':
                         {
-                            long jic = 0;
+                            long fraction = 0;
                             int i = 0;
                             for (; i < _ciFractionDigitNumber; i++)
                             {
-                                jic *= 10;
-                                if (i < areString.Length)
+                                fraction *= 10;
+                                if (i < partString.Length)
                                 {
-                                    if (areString[ i ] < '0' || areString[ i ] > '9')
+                                    if (partString[ i ] < '0' || partString[ i ] > '9')
                                     {
                                         isGood = false;
                                         break;
                                     }
-                                    jic += areString[ i ] - '0';
+                                    fraction += partString[ i ] - '0';
                                 }
                             }
-                            jic = jic * _ciFractionSize + _ciFractionSize - 1;
-                            jic /= _ciFractionDigitsFactor;
-                            _frac = (int)jic;
+                            fraction = fraction * _ciFractionSize + _ciFractionSize - 1;
+                            fraction /= _ciFractionDigitsFactor;
+                            _frac = (int)fraction;
                         }
                         break;
                     case _ccTimeElementAmPm:
-                        isGood = IsDesignator( areString, amDesignator, pmDesignator );
-                        if (string.Compare( areString, pmDesignator, true, CultureInfo.InvariantCulture ) == 0)
+                        isGood = IsDesignator( partString, amDesignator, pmDesignator );
+                        if (string.Compare( partString, pmDesignator, true, CultureInfo.InvariantCulture ) == 0)
                         {
                             isPm = true;
                         }
@@ -1477,25 +1477,25 @@ namespace ZenbeFen.EddDataTypes
 
         private bool IsTime( string text, string timeSeparator )
         {
-            bool blean = false;
+            bool isTime = false;
             if (text != null)
             {
-                blean = text.IndexOf( timeSeparator ) >= 0;
+                isTime = text.IndexOf( timeSeparator ) >= 0;
             }
-            return blean;
+            return isTime;
         }
 
         private bool IsDesignator( string text, string amDesignator, string pmDesignator )
         {
-            bool blean = false;
+            bool isDesignator = false;
             if (text != null)
             {
-                blean = (amDesignator != null && amDesignator.Length > 0
+                isDesignator = (amDesignator != null && amDesignator.Length > 0
                     && text.IndexOf( amDesignator ) >= 0)
                     || (pmDesignator != null && pmDesignator.Length > 0
                     && text.IndexOf( pmDesignator ) >= 0);
             }
-            return blean;
+            return isDesignator;
         }
     }
 }
