@@ -126,11 +126,6 @@ namespace ZenbeFen.EddDataTypes
 					{
 						switch (i)
 						{
-							default:
-								_Value = Convert.ToSingle(valueAsString, CultureInfo.InvariantCulture);
-								_subType = TimeValueSubType.Scaled;
-								break;
-
 							case 0:
 								_Value = Convert.ToUInt32(valueAsString, CultureInfo.InvariantCulture);
 								_subType = TimeValueSubType.Formatted;
@@ -139,6 +134,11 @@ namespace ZenbeFen.EddDataTypes
 							case 1:
 								_Value = Convert.ToInt64(valueAsString, CultureInfo.InvariantCulture);
 								_subType = TimeValueSubType.WithDate;
+								break;
+
+							default:
+								_Value = Convert.ToSingle(valueAsString, CultureInfo.InvariantCulture);
+								_subType = TimeValueSubType.Scaled;
 								break;
 						}
 					}
